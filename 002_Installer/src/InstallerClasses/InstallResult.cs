@@ -1,0 +1,9 @@
+namespace InstallerClasses
+{
+    public enum InstallResult
+    {
+        Succeeded,
+        Failed,
+        RestartRequired
+    }
+}

@@ -1,0 +1,12 @@
+namespace InstallerClasses
+{
+    public enum InstallationView
+    {
+        Installation,
+        InstallationDone,
+        Failed,
+        Uninstallation,
+        UninstallationDone,
+        UnsupportedSystemArchitecture
+    }
+}
