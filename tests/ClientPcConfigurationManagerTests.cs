@@ -1,6 +1,5 @@
 namespace Installer.Tests
 {
-    using System.IO;
     using Common;
     using Xunit;
 
