@@ -150,6 +150,7 @@ namespace Installer
                     if (IsQuiet) args += " /Q";
                     if (_isSilent) args += " /S";
                     Restart(args);
+                    return;
                 }
                 _log.WriteToFileThreadSafe("Old installation missing. Continuing");
 
@@ -177,6 +178,11 @@ namespace Installer
                     _log.WriteToFileThreadSafe("Installation found. Removing explorer extensions and application files");
                     UninstallExplorerExtensions();
                     DeleteApplicationFiles(false);
+                    if (CheckIfInstalled())
+                    {
+                        DisplayView(InstallationView.Failed);
+                        return;
+                    }
 
                     //restart installation
                     _log.WriteToFileThreadSafe("Installation found. Removed stuff. Recalling StartInstallation()");
@@ -213,7 +219,7 @@ namespace Installer
         private bool CheckIfAlreadyDownloaded(string version)
         {
             string destinationPath = Path.Combine(Paths.TempPath, version + ".zip");
-            if (File.Exists(destinationPath))
+            if (File.Exists(destinationPath) && IsZipFileValid(destinationPath, MinSizeInMBUpdateZip))
             {
                 return true;
             }
@@ -468,6 +474,11 @@ namespace Installer
                 {
                     _log.WriteToFileThreadSafe($"Could not delete old installation because {e.Message}");
                     _log.WriteToFileThreadSafe(e.StackTrace);
+                    if (CheckIfOldInstalled())
+                    {
+                        DisplayView(InstallationView.Failed);
+                        return;
+                    }
                 }
             }
 
@@ -701,7 +712,6 @@ namespace Installer
                     if (_regHelper.DotNetIsInstalled())
                     {
                         _log.WriteToFileThreadSafe(".net 4.7.2 installation done, no restart needed");
-                        StartInstallation();
                     }
                     else
                     {
@@ -794,13 +804,16 @@ namespace Installer
             SkinningLabels labels = new SkinningManager(null).LoadSkinningLabels();
             string updateName = (labels.IsDefault) ? _installerInfo.UpdateName : labels.UpdateName;
 
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             string versionPath = String.IsNullOrEmpty(updateName) ? $"https://updates.example/PcClient/Version.info" : $"https://updates.example/PcClient/install/{updateName}/Version.info";
             string version = string.Empty;
             _log.WriteToFileThreadSafe($"007: GetPcVersion: {versionPath}");
             try
             {
-                version = new StreamReader(client.OpenRead(versionPath)).ReadToEnd();
+                using (StreamReader reader = new StreamReader(client.OpenRead(versionPath)))
+                {
+                    version = reader.ReadToEnd();
+                }
             }
             catch (WebException wex)
             {
@@ -899,6 +912,7 @@ namespace Installer
                                 catch (Exception ex)
                                 {
                                     _log.WriteToFileThreadSafe($"Could not extract {e.FileName} because: {ex.Message}");
+                                    throw;
                                 }
                             }
                         }
@@ -947,7 +961,7 @@ namespace Installer
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 Process process = new Process { StartInfo = startInfo };
                 process.Start();
-                process.WaitForExit(60000);
+                process.WaitForExit();
                 return process.ExitCode;
             });
         }
@@ -998,6 +1012,7 @@ namespace Installer
                     MessageBox.Show("Downloading failed " + Environment.NewLine + e.Message);
                     SendClose.Invoke(1);
                 }
+                throw;
             }
         }
 
@@ -1067,7 +1082,7 @@ namespace Installer
                 {
                     foreach (ZipEntry entry in zip.Entries)
                     {
-                        if (entry.UncompressedSize == 0)
+                        if (entry.UncompressedSize > 0 && entry.CompressedSize == 0)
                         {
                             return false;
                         }
@@ -1279,10 +1294,10 @@ namespace Installer
         public void EndPcClient(string processName)
         {
             Process[] processes = Process.GetProcessesByName(processName);
-            if (processes.Length > 0)
+            foreach (Process process in processes)
             {
-                processes[0].Kill();
-                processes[0].WaitForExit();
+                process.Kill();
+                process.WaitForExit();
             }
         }
 
