@@ -219,7 +219,7 @@ namespace Installer
         private bool CheckIfAlreadyDownloaded(string version)
         {
             string destinationPath = Path.Combine(Paths.TempPath, version + ".zip");
-            if (File.Exists(destinationPath) && IsZipFileValid(destinationPath, MinSizeInMBUpdateZip))
+            if (IsZipFileValid(destinationPath, MinSizeInMBUpdateZip))
             {
                 return true;
             }
