@@ -11,11 +11,8 @@ namespace Installer
     using System.Diagnostics;
     using System.IO;
     using System.Net;
-    using System.Net.Sockets;
     using System.Reflection;
     using System.Runtime.Serialization.Json;
-    using System.Security.AccessControl;
-    using System.Security.Principal;
     using System.Text;
     using System.Threading.Tasks;
     using System.Windows;
@@ -194,7 +191,7 @@ namespace Installer
                     InstallResult res = PerformInstallation(currentPcVersion);
 
                     _log.WriteToFileThreadSafe("Finished installing and all other steps");
-                    if ((IsQuiet) && CheckIfInstalled())
+                    if (IsQuiet && CheckIfInstalled())
                     {
                         _log.WriteToFileThreadSafe("Installation was quiet. Starting pc client and closing");
                         StartPcClient();
@@ -218,12 +215,7 @@ namespace Installer
 
         private bool CheckIfAlreadyDownloaded(string version)
         {
-            string destinationPath = Path.Combine(Paths.TempPath, version + ".zip");
-            if (IsZipFileValid(destinationPath, MinSizeInMBUpdateZip))
-            {
-                return true;
-            }
-            return false;
+            return IsZipFileValid(Path.Combine(Paths.TempPath, version + ".zip"), MinSizeInMBUpdateZip);
         }
 
         private void DeleteApplicationFiles(bool removeFolder)
@@ -392,8 +384,7 @@ namespace Installer
             {
                 RetryHelper.Execute(() =>
                 {
-                    var credentialsHelper = new WindowsCredentialManagerHelper();
-                    credentialsHelper.DeleteCredentials("IxreVex");
+                    new WindowsCredentialManagerHelper().DeleteCredentials("IxreVex");
                 });
             }
             catch (Exception e)
@@ -454,7 +445,7 @@ namespace Installer
             if (Directory.Exists(oldPcFolderPath))
             {
                 _log.WriteToFileThreadSafe("StartReinstall: Found old installation");
-                LaunchExtensionInstaller(System.IO.Path.Combine(oldPcFolderPath, "Installer.exe"), "/U");
+                LaunchExtensionInstaller(Path.Combine(oldPcFolderPath, "Installer.exe"), "/U");
                 _log.WriteToFileThreadSafe("StartReinstall: installer.exe /U done");
                 RetryHelper.Execute(RestartExplorer);
                 _log.WriteToFileThreadSafe("StartReinstall: Restarted explorer");
@@ -505,8 +496,7 @@ namespace Installer
 
         private void RestartExplorer()
         {
-            var explorerHelper = new ExplorerHelper();
-            explorerHelper.RestartExplorer();
+            new ExplorerHelper().RestartExplorer();
         }
 
         #endregion
@@ -545,7 +535,7 @@ namespace Installer
 
         private void RegisterUninstall()
         {
-            _log.WriteToFileThreadSafe($"008: RegisterUninstall: start");
+            _log.WriteToFileThreadSafe("008: RegisterUninstall: start");
             AddVersionToUninstall();
             RegisterUninstallInfo("DisplayName", ApplicationName);
             RegisterUninstallInfo("UninstallString", $"{_destinationPathForSelf} /U");
@@ -559,7 +549,7 @@ namespace Installer
             RegisterUninstallInfo("URLInfoAbout", _installerInfo.AboutUrl);
             RegisterUninstallInfo("NoModify", 1);
             RegisterUninstallInfo("NoRepair", 1);
-            _log.WriteToFileThreadSafe($"011: RegisterUninstall: end");
+            _log.WriteToFileThreadSafe("011: RegisterUninstall: end");
         }
 
         private void RegisterUninstallInfo(string name, Object value)
@@ -626,8 +616,7 @@ namespace Installer
         {
             var fileName = "vc_redist.x64.exe";
             var dir = "VCRedistributable";
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir, fileName);
-            return path;
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir, fileName);
         }
 
         private Version GetFileVersion(string filePath)
@@ -681,9 +670,8 @@ namespace Installer
         private void InstallVCPPVersion(string version)
         {
             string filePath = Path.Combine(_firstTimeFolder, $"vc_redist.{version}.exe");
-            string argument = $"/install /passive /norestart";
             ProcessStartInfo processStart = new ProcessStartInfo(filePath);
-            processStart.Arguments = argument;
+            processStart.Arguments = "/install /passive /norestart";
             Process.Start(processStart)?.WaitForExit();
             WriteTolog($"Installed VC++ {version}");
 
@@ -802,10 +790,10 @@ namespace Installer
             }
 
             SkinningLabels labels = new SkinningManager(null).LoadSkinningLabels();
-            string updateName = (labels.IsDefault) ? _installerInfo.UpdateName : labels.UpdateName;
+            string updateName = labels.IsDefault ? _installerInfo.UpdateName : labels.UpdateName;
 
             using WebClient client = new WebClient();
-            string versionPath = String.IsNullOrEmpty(updateName) ? $"https://updates.example/PcClient/Version.info" : $"https://updates.example/PcClient/install/{updateName}/Version.info";
+            string versionPath = String.IsNullOrEmpty(updateName) ? "https://updates.example/PcClient/Version.info" : $"https://updates.example/PcClient/install/{updateName}/Version.info";
             string version = string.Empty;
             _log.WriteToFileThreadSafe($"007: GetPcVersion: {versionPath}");
             try
@@ -984,8 +972,6 @@ namespace Installer
 
         private void DownloadFile(string url, string localfile)
         {
-            string downloadserver = url;
-
             WriteTolog("Starting download to " + localfile);
             try
             {
@@ -997,7 +983,7 @@ namespace Installer
                 RetryHelper.Execute(() =>
                 {
                     webClient.DownloadFile(
-                        new Uri(downloadserver),
+                        new Uri(url),
                         localfile
                     );
                 });
@@ -1108,11 +1094,9 @@ namespace Installer
         {
             try
             {
-                bool uninstallInfoExists = false;
-                bool filesExist = false;
-                uninstallInfoExists = _regHelper.UninstallInfoExists(true);
+                bool uninstallInfoExists = _regHelper.UninstallInfoExists(true);
                 _log.WriteToFileThreadSafe($"CheckIfNewInstalled: uninstall info exists: {uninstallInfoExists}");
-                filesExist = Directory.Exists(_pcExtractingDir) && Directory.GetFileSystemEntries(_pcExtractingDir).Length > 40;
+                bool filesExist = Directory.Exists(_pcExtractingDir) && Directory.GetFileSystemEntries(_pcExtractingDir).Length > 40;
                 _log.WriteToFileThreadSafe($"CheckIfNewInstalled: files exist: {filesExist}");
                 return uninstallInfoExists && filesExist;
             }
@@ -1191,7 +1175,6 @@ namespace Installer
                                     fileStream.WriteByte((byte)stream.ReadByte());
                                 }
                             }
-                            fileStream.Close();
                         }
                     }
                 });
