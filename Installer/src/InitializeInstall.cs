@@ -1257,7 +1257,6 @@ namespace Installer
                 shortcut.IconLocation = Path.Combine(_skinningFolder, "programIcon.ico");
                 string executable = GetTheExecutableToLaunch();
                 shortcut.TargetPath = Path.Combine(_pcExtractingDir, executable + ".exe");
-                shortcut.TargetPath = Path.Combine(_pcExtractingDir, executable + ".exe");
                 RetryHelper.Execute(() =>
                 {
                     shortcut.Save();
