@@ -591,9 +591,9 @@ namespace Installer
             WriteTolog("Installed VC++ x64");
         }
 
-        private void DownloadVCPPVersion(string version)
+        private void DownloadVCPPVersion(string architecture)
         {
-            string fileName = $"vc_redist.{version}.exe";
+            string fileName = $"vc_redist.{architecture}.exe";
             string destinationPath = Path.Combine(_firstTimeFolder, fileName);
             WriteTolog("Starting Download VC++  " + destinationPath);
             string downloadLink = $"https://updates.example/PcClient/VCRedistributable/{fileName}";
@@ -635,12 +635,12 @@ namespace Installer
 
         private Version GetVersionOfPackagedInstallation()
         {
-            var vcResdistFullPath = GetVCRedistributablePath();
-            if (File.Exists(vcResdistFullPath) == false)
+            var vcRedistFullPath = GetVCRedistributablePath();
+            if (File.Exists(vcRedistFullPath) == false)
             {
                 return null;
             }
-            return GetFileVersion(vcResdistFullPath);
+            return GetFileVersion(vcRedistFullPath);
         }
 
         private Version GetInstalledVCVersionFromRegistry()
@@ -667,20 +667,20 @@ namespace Installer
         }
 
 
-        private void InstallVCPPVersion(string version)
+        private void InstallVCPPVersion(string architecture)
         {
-            string filePath = Path.Combine(_firstTimeFolder, $"vc_redist.{version}.exe");
+            string filePath = Path.Combine(_firstTimeFolder, $"vc_redist.{architecture}.exe");
             ProcessStartInfo processStart = new ProcessStartInfo(filePath);
             processStart.Arguments = "/install /passive /norestart";
             Process.Start(processStart)?.WaitForExit();
-            WriteTolog($"Installed VC++ {version}");
+            WriteTolog($"Installed VC++ {architecture}");
 
             if (File.Exists(filePath))
             {
                 File.Delete(filePath);
             }
 
-            WriteTolog($"Deleted VC++ {version} installer");
+            WriteTolog($"Deleted VC++ {architecture} installer");
         }
 
         private void InstallDotNet()
@@ -1004,12 +1004,12 @@ namespace Installer
 
         private bool DownloadVersionZip(string version)
         {
-            string downloadserver = "https://updates.example/PcClient/" + version + ".zip";
+            string downloadUrl = "https://updates.example/PcClient/" + version + ".zip";
             string destinationPath = Path.Combine(Paths.TempPath, version + ".zip");
 
             UpdateProgressAction(0);
             UpdateOutPut(Resources.l_GettingPcClient);
-            WriteTolog($"--- Downloading from {downloadserver}");
+            WriteTolog($"--- Downloading from {downloadUrl}");
 
             try
             {
@@ -1021,7 +1021,7 @@ namespace Installer
                 RetryHelper.Execute(() =>
                 {
                     webClient.DownloadFile(
-                        new Uri(downloadserver),
+                        new Uri(downloadUrl),
                         destinationPath
                     );
 
