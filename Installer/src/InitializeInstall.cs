@@ -864,7 +864,7 @@ namespace Installer
         {
             RetryHelper.Execute(() =>
             {
-                string skinningFilePath = Path.Combine(_skinningFolder, "program-name.ini");
+                string skinningFilePath = Path.Combine(_skinningFolder, SkinningManager.OemIniFileName);
                 SkinningGenerator.GenerateOemIni(_installerInfo, skinningFilePath, false);
             });
         }
